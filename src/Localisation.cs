@@ -204,8 +204,8 @@ public class Localisation : MonoBehaviour {
 		// skipped.
 		allTexts = new DifferentLanguages[uBound];
 		
-		// The -1 placeholder takes position 0, which stands for the header row. The first data
-		// row's id then lands at position 1, matching CSV row 1.
+		// The -1 placeholder takes position 0, which stands for the header row. Each text is stored
+		// at the position its id gets here, which GetLocaText looks up.
 		allTextIdToStructNr.Add(-1);
 		
 		for(int i = 1; i < uBound; i++)
@@ -218,15 +218,16 @@ public class Localisation : MonoBehaviour {
 			// A non-numeric id cell makes int.Parse throw here and stops the loading.
 			allTextIdToStructNr.Add(int.Parse(csvGrid[0,i]));
 		
-			allTexts[i] = new DifferentLanguages();
+			int nr = allTextIdToStructNr.Count - 1;
+			allTexts[nr] = new DifferentLanguages();
 			
-			allTexts[i].english = csvGrid[1,i];
-			allTexts[i].german = csvGrid[2,i];
-			allTexts[i].spanish = csvGrid[3,i];
-			allTexts[i].italian = csvGrid[4,i];
-			allTexts[i].france = csvGrid[5,i];
-			allTexts[i].portuguese = csvGrid[7,i];
-			allTexts[i].turkish = csvGrid[8,i];
+			allTexts[nr].english = csvGrid[1,i];
+			allTexts[nr].german = csvGrid[2,i];
+			allTexts[nr].spanish = csvGrid[3,i];
+			allTexts[nr].italian = csvGrid[4,i];
+			allTexts[nr].france = csvGrid[5,i];
+			allTexts[nr].portuguese = csvGrid[7,i];
+			allTexts[nr].turkish = csvGrid[8,i];
 		}
 		
 		// The grid and asset references are dropped once they are parsed. Until Start has run,
