@@ -70,7 +70,7 @@ public class Highscore : MonoBehaviour
         if (score > currentHighscore)
         {
             PlayerPrefs.SetInt(LokalScorePrefix+level, score);
-            SaveScoreOnline(score, level);
+            StartCoroutine(SaveScoreOnline(score, level));
             return true;
         }
         return false;
@@ -95,10 +95,10 @@ public class Highscore : MonoBehaviour
 
     IEnumerator SaveScoreOnline(int score,int level)
     {
-        yield return StartCoroutine(OnlineRequestCoro());       
+        yield return StartCoroutine(OnlineRequestCoro(score, level));       
     }
 
-    IEnumerator OnlineRequestCoro()
+    IEnumerator OnlineRequestCoro(int score, int level)
     {
         // Only carrier data or LAN reachability goes on. NotReachable ends the coroutine without
         // touching request.
@@ -110,10 +110,10 @@ public class Highscore : MonoBehaviour
         default: yield break;
             #pragma warning restore 162
         }
+        MakeRequest(ServerAdress, ((10 * 1000)), new string[] { "score", score.ToString(), "level", level.ToString() });
         OnlineStateEnum currentState = OnlineStateEnum.downloading;
         // The loop ends only on the finished state. A timeout is logged but does not end it, so
-        // polling continues every frame until a callback sets finished. Init must have run first,
-        // or request is null.
+        // polling continues every frame until a callback sets finished.
         while (currentState != OnlineStateEnum.finished)
         {
             currentState = ReturnOnlineRequestState();
