@@ -91,7 +91,7 @@ namespace UnityEngine
         public int fontSize;
     }
 
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
+    public enum CameraClearFlags { Skybox = 1, Nothing = 4 }
 
     public class Camera : Component
     {

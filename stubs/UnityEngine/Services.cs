@@ -9,7 +9,7 @@ using System.Net.NetworkInformation;
 
 namespace UnityEngine
 {
-    public enum ThreadPriority { Low, BelowNormal, Normal, High }
+    public enum ThreadPriority { BelowNormal = 1, Normal, High }
 
     public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
 
@@ -51,8 +51,8 @@ namespace UnityEngine
     /// <summary>Simulated time: each frame lasts 1 / targetFrameRate seconds (1/60 s when it is not set).</summary>
     public static class Time
     {
-        public static float deltaTime;
-        public static float realtimeSinceStartup;
+        public static float deltaTime { get; internal set; }
+        public static float realtimeSinceStartup { get; internal set; }
     }
 
     public static class Mathf
