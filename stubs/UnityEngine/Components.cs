@@ -46,12 +46,11 @@ namespace UnityEngine
     public class Renderer : Component
     {
         public Material material { get; set; } = new Material();
-        public virtual Bounds bounds { get { return new Bounds(); } }
     }
 
     public class MeshRenderer : Renderer
     {
-        public override Bounds bounds
+        public Bounds bounds
         {
             get
             {
@@ -68,14 +67,13 @@ namespace UnityEngine
     public class Collider : Component
     {
         public bool enabled = true;
-        public virtual Bounds bounds { get { return new Bounds(); } }
     }
 
     public class BoxCollider : Collider
     {
         public Vector3 size = new Vector3(1, 1, 1);
 
-        public override Bounds bounds
+        public Bounds bounds
         {
             get
             {
