@@ -357,8 +357,8 @@ public class Localisation : MonoBehaviour {
 		int counterminus = 0;
 		int countermax = 4;
 		// This is the font step used for every shrink. With fontSize 100 it is 100/100/4*20 = 5;
-		// with fontSize 40 it is 0.4/4*20 = 2.
-		int smallstep = Mathf.RoundToInt((float)locaFiles.tm.fontSize/ 100 / 4 * 20);
+		// with fontSize 40 it is 0.4/4*20 = 2. It is at least 1, so small fonts still shrink.
+		int smallstep = Mathf.Max(1, Mathf.RoundToInt((float)locaFiles.tm.fontSize/ 100 / 4 * 20));
 		bool wasdeactivated = false;
 		bool wasactiveinheirarchy = true;
 		Transform formerparent = null;
@@ -462,8 +462,8 @@ public class Localisation : MonoBehaviour {
 				}
 
 				// This breaks at the last blank of the text built so far. With no blank, the font
-				// shrinks up to countermax times. After that the size is restored and the word is
-				// hyphenated two characters before the end.
+				// shrinks up to countermax times. After that the size is restored, the word is
+				// hyphenated two characters before the end and the next line may shrink again.
 				int blankpos = locaFiles.tm.text.LastIndexOf(' ');
 				if (blankpos == -1) 
 				{
@@ -476,7 +476,8 @@ public class Localisation : MonoBehaviour {
 					else 
 					{
 						locaFiles.tm.fontSize += smallstep * countermax;
-						locaFiles.tm.text = locaFiles.tm.text.Insert(pos-2, "-" + lineSeparator);
+						locaFiles.tm.text = locaFiles.tm.text.Insert(locaFiles.tm.text.Length-2, "-" + lineSeparator);
+						counterminus = 0;
 					}
 				}
 				else

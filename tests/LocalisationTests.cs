@@ -23,11 +23,11 @@ public class LocalisationTests : IDisposable
         return loca;
     }
 
-    static LocalizeThis Label(uint id, float width, float height)
+    static LocalizeThis Label(uint id, float width, float height, int fontSize = 100)
     {
         LocalizeThis label = new GameObject("Label").AddComponent<LocalizeThis>();
         label.locadata.id = id;
-        label.GetComponent<TextMesh>().fontSize = 100;
+        label.GetComponent<TextMesh>().fontSize = fontSize;
         label.GetComponent<BoxCollider>().size = new Vector3(width, height, 1);
         EngineHost.RunFrame();
         return label;
@@ -102,6 +102,11 @@ public class LocalisationTests : IDisposable
         Assert.Equal("Collect every shell on the beach before the tide comes back",
             label.GetComponent<TextMesh>().text.Replace('\n', ' '));
         Assert.True(mr.bounds.size.x <= 10 && mr.bounds.size.y <= 10, "text fits its box");
+
+        // A word without blanks is hyphenated line by line, once each.
+        LocalizeThis narrow = Label(0, 3, 10);
+        narrow.ScriptInsertText("Supercalifragilisticexpialidocious", false);
+        Assert.Equal("Superc-\nalifra-\ngilist-\nicexpi-\nalidoc-\nious", narrow.GetComponent<TextMesh>().text);
     }
 
     [Fact]
@@ -113,5 +118,8 @@ public class LocalisationTests : IDisposable
 
         Assert.Equal("Best score: #", tm.text);
         Assert.Equal(90, tm.fontSize);
+
+        // A font below 10 still shrinks step by step.
+        Assert.Equal(3, Label(2, 0.2f, 0.1f, 8).GetComponent<TextMesh>().fontSize);
     }
 }

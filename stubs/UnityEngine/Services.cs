@@ -58,6 +58,7 @@ namespace UnityEngine
     public static class Mathf
     {
         public static int RoundToInt(float f) { return (int)Math.Round(f); }
+        public static int Max(int a, int b) { return Math.Max(a, b); }
         public static float Lerp(float a, float b, float t) { return a + (b - a) * Math.Clamp(t, 0f, 1f); }
     }
 
