@@ -37,6 +37,8 @@ public class AudioScript : MonoBehaviour {
         }
         inited = true;
         SceneManager.sceneLoaded += OnSceneLoaded;
+        // The current scene was loaded before Start subscribed, so it is handled here.
+        OnSceneLoaded(SceneManager.GetActiveScene(), LoadSceneMode.Single);
     }
 
     public bool WasFirst() {
@@ -52,8 +54,11 @@ public class AudioScript : MonoBehaviour {
             StartCoroutine(FadeOut());
             return;
         }
-        // An existing source keeps playing between listed levels without restarting.
+        // An existing source keeps playing between listed levels without restarting, and a
+        // fade-out still running is cancelled.
         if (source != null) {
+            StopAllCoroutines();
+            source.volume = 1;
             return; //already playing
         }
         GameObject go = new GameObject("MenuMusik");
@@ -74,6 +79,10 @@ public class AudioScript : MonoBehaviour {
             t += Time.deltaTime * fadeOutSpeed;
             source.volume = 1 - t;
             yield return null;
+            // Another fade-out may have removed the source already.
+            if (source == null) {
+                yield break;
+            }
         }
         source.Stop();
         Destroy(source.gameObject);

@@ -63,19 +63,20 @@ public class SplashAndMusicTests
         {
             AudioScript music = new GameObject("Music").AddComponent<AudioScript>();
             music.audioClip = clip;
-            music.whereToPlay.AddRange(new[] { 1, 2 });
+            music.whereToPlay.AddRange(new[] { 0, 1, 2 });
         });
         EngineHost.AddScene(1, () => new GameObject("Level 1"));
         EngineHost.AddScene(2, () => new GameObject("Music").AddComponent<AudioScript>());
         EngineHost.AddScene(3, () => new GameObject("Level 3"));
         EngineHost.LoadFirstScene();
         EngineHost.RunFrame();
-
-        SceneManager.LoadSceneAsync(1, LoadSceneMode.Single);
-        EngineHost.RunFrames(2);
         AudioSource source = Assert.Single(Object.FindObjectsOfType<AudioSource>());
         Assert.True(source.isPlaying);
         Assert.Same(clip, source.clip);
+
+        SceneManager.LoadSceneAsync(1, LoadSceneMode.Single);
+        EngineHost.RunFrames(2);
+        Assert.Same(source, Assert.Single(Object.FindObjectsOfType<AudioSource>()));
 
         SceneManager.LoadSceneAsync(2, LoadSceneMode.Single);
         EngineHost.RunFrames(2);
@@ -86,7 +87,16 @@ public class SplashAndMusicTests
         SceneManager.LoadSceneAsync(3, LoadSceneMode.Single);
         EngineHost.RunFrames(10);
         Assert.InRange(source.volume, 0.01f, 0.99f);
-        EngineHost.RunFrames(30);
+
+        // A listed level loaded during the fade keeps the music.
+        SceneManager.LoadSceneAsync(1, LoadSceneMode.Single);
+        EngineHost.RunFrames(40);
+        Assert.Same(source, Assert.Single(Object.FindObjectsOfType<AudioSource>()));
+        Assert.True(source.isPlaying);
+        Assert.Equal(1, source.volume);
+
+        SceneManager.LoadSceneAsync(3, LoadSceneMode.Single);
+        EngineHost.RunFrames(40);
         Assert.False(source.isPlaying);
         Assert.Empty(Object.FindObjectsOfType<AudioSource>());
     }

@@ -134,6 +134,8 @@ namespace UnityEngine
             if (!c.done) EngineHost.coroutines.Add(c);
             return c;
         }
+
+        public void StopAllCoroutines() { EngineHost.coroutines.ForEach(c => c.done |= c.owner == this); }
     }
 
     /// <summary>A running coroutine: yield null waits a frame, yield a Coroutine waits until that one ends.</summary>
@@ -146,7 +148,7 @@ namespace UnityEngine
 
         internal void Step()
         {
-            if (owner.destroyed || owner.gameObject.destroyed) done = true;
+            if (done || owner.destroyed || owner.gameObject.destroyed) done = true;
             else if (waitingFor == null || waitingFor.done)
             {
                 done = !routine.MoveNext();

@@ -21,6 +21,9 @@ namespace UnityEngine.SceneManagement
     public static class SceneManager
     {
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
+        static Scene activeScene;
+
+        public static Scene GetActiveScene() { return activeScene; }
 
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode)
         {
@@ -31,9 +34,10 @@ namespace UnityEngine.SceneManagement
 
         internal static void Loaded(int buildIndex, LoadSceneMode mode)
         {
+            if (mode == LoadSceneMode.Single) activeScene = new Scene { buildIndex = buildIndex };
             if (sceneLoaded != null) sceneLoaded(new Scene { buildIndex = buildIndex }, mode);
         }
 
-        internal static void Reset() { sceneLoaded = null; }
+        internal static void Reset() { sceneLoaded = null; activeScene = new Scene(); }
     }
 }
