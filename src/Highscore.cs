@@ -112,8 +112,8 @@ public class Highscore : MonoBehaviour
         }
         MakeRequest(ServerAdress, ((10 * 1000)), new string[] { "score", score.ToString(), "level", level.ToString() });
         OnlineStateEnum currentState = OnlineStateEnum.downloading;
-        // The loop ends only on the finished state. A timeout is logged but does not end it, so
-        // polling continues every frame until a callback sets finished.
+        // The loop ends on the finished state, or after logging a timeout, as no callback may set
+        // finished then.
         while (currentState != OnlineStateEnum.finished)
         {
             currentState = ReturnOnlineRequestState();
@@ -121,6 +121,7 @@ public class Highscore : MonoBehaviour
             if (currentState == OnlineStateEnum.timeout)
             {
                 Debug.Log("No try again after timeout!");
+                yield break;
             }
         }
     }
@@ -254,6 +255,7 @@ public class Highscore : MonoBehaviour
         else
         {
             ourWebRequest.ContentLength = 0;
+            byteArray = new byte[0];
         }
 
         TaskInfo t = new TaskInfo();

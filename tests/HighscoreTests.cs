@@ -54,6 +54,11 @@ public class HighscoreTests
             Assert.Equal(System.Net.HttpStatusCode.OK, request.statusCode);
             Assert.Equal("1", request.returnVal);
             Assert.Contains(1234, ScoreServer.ScoresByLevel[2]);
+
+            // A request without fields still runs to finished.
+            typeof(Highscore).GetMethod("MakeRequest", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(highscore, new object[] { Highscore.ServerAdress, 10 * 1000, null });
+            Assert.Equal(Highscore.OnlineStateEnum.finished, RunUntilRequestFinished().state);
         }
         finally
         {
