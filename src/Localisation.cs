@@ -46,7 +46,7 @@ public class Localisation : MonoBehaviour {
 		public string german = string.Empty;
 		public string spanish = string.Empty;
 		public string italian = string.Empty;
-		public string france = string.Empty;
+		public string french = string.Empty;
 		public string russian = string.Empty;
 		public string portuguese = string.Empty;
 		public string turkish = string.Empty;
@@ -131,7 +131,7 @@ public class Localisation : MonoBehaviour {
 			answer = allTexts[id].italian;
 			break;
 		case 4:
-			answer = allTexts[id].france;
+			answer = allTexts[id].french;
 			break;
 		case 5:
 			answer = allTexts[id].russian;
@@ -225,7 +225,7 @@ public class Localisation : MonoBehaviour {
 			allTexts[nr].german = csvGrid[2,i];
 			allTexts[nr].spanish = csvGrid[3,i];
 			allTexts[nr].italian = csvGrid[4,i];
-			allTexts[nr].france = csvGrid[5,i];
+			allTexts[nr].french = csvGrid[5,i];
 			allTexts[nr].portuguese = csvGrid[7,i];
 			allTexts[nr].turkish = csvGrid[8,i];
 		}
@@ -360,7 +360,7 @@ public class Localisation : MonoBehaviour {
 		// with fontSize 40 it is 0.4/4*20 = 2. It is at least 1, so small fonts still shrink.
 		int smallstep = Mathf.Max(1, Mathf.RoundToInt((float)locaFiles.tm.fontSize/ 100 / 4 * 20));
 		bool wasdeactivated = false;
-		bool wasactiveinheirarchy = true;
+		bool wasactiveself = true;
 		Transform formerparent = null;
 
 		// Renderer bounds are only measured on an active object. The label is unparented and
@@ -369,7 +369,7 @@ public class Localisation : MonoBehaviour {
 		if (!locaFiles.mr.gameObject.activeInHierarchy) 
 		{
 			wasdeactivated = true;
-			wasactiveinheirarchy = locaFiles.mr.gameObject.activeSelf;
+			wasactiveself = locaFiles.mr.gameObject.activeSelf;
 			formerparent = locaFiles.mr.transform.parent;
 			locaFiles.mr.transform.parent = null;
 			locaFiles.mr.gameObject.SetActive(true);
@@ -379,25 +379,24 @@ public class Localisation : MonoBehaviour {
 
 		if (locaFiles.tryWithoutLineBreaks) 
 		{
-			if (locaFiles.mr.bounds.size.x * (1) < tx)
+			if (locaFiles.mr.bounds.size.x < tx)
 			{
 				if (wasdeactivated) 
 				{
-					wasdeactivated = true;
 					locaFiles.mr.transform.parent = formerparent;
-					locaFiles.mr.gameObject.SetActive(wasactiveinheirarchy);
+					locaFiles.mr.gameObject.SetActive(wasactiveself);
 				}
 				locaFiles.bc.enabled = false;
 				return;
 			}
 
 			bool exit = false;
-			bool go2 = false;
+			bool tryWrapping = false;
 			// This shrinks the font by at most countermax steps while the single line is too wide.
-			// If it still does not fit, go2 ends the loop and wrapping is tried instead.
-			while (!exit && !go2) 
+			// If it still does not fit, tryWrapping ends the loop and wrapping is tried instead.
+			while (!exit && !tryWrapping) 
 			{
-				if (locaFiles.mr.bounds.size.x * (1) > tx) 
+				if (locaFiles.mr.bounds.size.x > tx) 
 				{
 					if (counterminus < countermax) 
 					{
@@ -406,7 +405,7 @@ public class Localisation : MonoBehaviour {
 					}
 					else 
 					{
-						go2 = true;
+						tryWrapping = true;
 					}
 				}
 				else 
@@ -418,9 +417,8 @@ public class Localisation : MonoBehaviour {
 			if (exit) 
 			{
 				if (wasdeactivated) {
-					wasdeactivated = true;
 					locaFiles.mr.transform.parent = formerparent;
-					locaFiles.mr.gameObject.SetActive(wasactiveinheirarchy);
+					locaFiles.mr.gameObject.SetActive(wasactiveself);
 				}
 				locaFiles.bc.enabled = false;
 				return;
@@ -434,7 +432,7 @@ public class Localisation : MonoBehaviour {
 
 		// Wrapping is only tried when the box is more than twice the current text height.
 		// Otherwise the else branch just shrinks the font.
-		if (locaFiles.mr.bounds.size.y * (2) < ty) 
+		if (locaFiles.mr.bounds.size.y * 2 < ty) 
 		{
 			locaFiles.tm.text = string.Empty;
 
@@ -510,9 +508,8 @@ public class Localisation : MonoBehaviour {
 		}
 
 		if (wasdeactivated) {
-			wasdeactivated = true;
 			locaFiles.mr.transform.parent = formerparent;
-			locaFiles.mr.gameObject.SetActive(wasactiveinheirarchy);
+			locaFiles.mr.gameObject.SetActive(wasactiveself);
 		}
 		locaFiles.bc.enabled = false;
 	}
