@@ -110,7 +110,7 @@ public class Highscore : MonoBehaviour
         default: yield break;
             #pragma warning restore 162
         }
-        MakeRequest(ServerAdress, ((10 * 1000)), new string[] { "score", score.ToString(), "level", level.ToString() });
+        MakeRequest(ServerAdress, 10 * 1000, new string[] { "score", score.ToString(), "level", level.ToString() });
         OnlineStateEnum currentState = OnlineStateEnum.downloading;
         // The loop ends on the finished state, or after logging a timeout, as no callback may set
         // finished then.
@@ -136,7 +136,7 @@ public class Highscore : MonoBehaviour
         request.statusCode = HttpStatusCode.Unused;
         ServicePointManager.MaxServicePoints = 1;
         // 20 * 1000 ms is 20 s of idle time before a pooled connection is dropped.
-        ServicePointManager.MaxServicePointIdleTime = ((20 * 1000));
+        ServicePointManager.MaxServicePointIdleTime = 20 * 1000;
         ServicePointManager.UseNagleAlgorithm = true;
         ServicePointManager.Expect100Continue = false;
         ServicePointManager.CheckCertificateRevocationList = true;
@@ -190,7 +190,7 @@ public class Highscore : MonoBehaviour
         {
             // port is appended directly to url, so it must include its own ':' if given.
             // MakeRequest passes an empty string.
-            thisWebRequest = (System.Net.WebRequest.Create(url + port)) as HttpWebRequest;
+            thisWebRequest = System.Net.WebRequest.Create(url + port) as HttpWebRequest;
         }
         catch (Exception err)
         {
@@ -201,9 +201,9 @@ public class Highscore : MonoBehaviour
             if (oldSP != null) { oldSP.CloseConnectionGroup(ServerAdress); }
             try
             {
-                thisWebRequest = (System.Net.WebRequest.Create(url + port)) as HttpWebRequest;
+                thisWebRequest = System.Net.WebRequest.Create(url + port) as HttpWebRequest;
             }
-            catch (Exception errr)
+            catch (Exception)
             {
                 AbortRequest();
                 thisWebRequest = null;
@@ -230,11 +230,10 @@ public class Highscore : MonoBehaviour
         if (fields != null && fields.Length > 0)
         {
             List<byte> bytes = new List<byte>();
-            int h = fields.Length;
             // fields holds name, value pairs in turn and must have even length, or fields[i + 1]
             // throws. Example: {"a","1","b","2"} gives "a=1&b=2". Names and values are written as
             // given, with no URL encoding, so they must already be form-encoded.
-            for (int i = 0; i < h; i = i + 2)
+            for (int i = 0; i < fields.Length; i = i + 2)
             {
                 if (i == 0)
                 {
@@ -295,7 +294,7 @@ public class Highscore : MonoBehaviour
             AbortRequest();            
             return;
         }
-        catch (Exception eaa)
+        catch (Exception)
         {
             AbortRequest();            
             return;
@@ -373,11 +372,11 @@ public class Highscore : MonoBehaviour
             // A WebException from an HTTP error status still carries the response, so its status
             // is recorded. Without a response the request is aborted.
             webResponse = httpErr.Response as HttpWebResponse;
-            Debug.Log("<color=cyan>WebException at FinishWebRequest: " + httpErr.Message + DebugColorEnd);
+            Debug.Log(DebugHttpColor + "WebException at FinishWebRequest: " + httpErr.Message + DebugColorEnd);
         }
         catch (Exception e)
         {
-            Debug.Log("<color=cyan>Main Exception raised!, Message:" + e.Message + DebugColorEnd);
+            Debug.Log(DebugHttpColor + "Main Exception raised!, Message:" + e.Message + DebugColorEnd);
             AbortRequest();
             return;
         }
@@ -420,11 +419,11 @@ public class Highscore : MonoBehaviour
             }
             catch (WebException httpErr)
             {
-                Debug.Log("<color=cyan>WebException. " + httpErr.Message + DebugColorEnd);
+                Debug.Log(DebugHttpColor + "WebException. " + httpErr.Message + DebugColorEnd);
             }
             catch (Exception e)
             {
-                Debug.Log("<color=cyan>System.Exception. " + e.Message + DebugColorEnd);
+                Debug.Log(DebugHttpColor + "System.Exception. " + e.Message + DebugColorEnd);
             }
             finally
             {
@@ -626,8 +625,7 @@ public class Highscore : MonoBehaviour
 
     void CheckServicePoint(ServicePoint s)
     {
-        int currentHashCode = s.GetHashCode();
-        previousHashCode = currentHashCode;
+        previousHashCode = s.GetHashCode();
     }
 	void TimeoutCallback(object state, bool timedOut)
 	{
