@@ -117,20 +117,18 @@ public class SplashScreen : MonoBehaviour {
         c.a = fromA;
         mat.color = c;
         float t = 0;
-        float timeScaleIndependend = 0;
-
-        timeScaleIndependend = Time.realtimeSinceStartup;
+        float startingTime = Time.realtimeSinceStartup;
         while (t < delay) {
-            t = Time.realtimeSinceStartup - timeScaleIndependend;
+            t = Time.realtimeSinceStartup - startingTime;
             yield return null;
         }
 
-        timeScaleIndependend = Time.realtimeSinceStartup;
+        startingTime = Time.realtimeSinceStartup;
         t = 0;
         while (t < 1) {
             c.a = Mathf.Lerp(fromA, toA, t);
             mat.color = c;
-            t = (Time.realtimeSinceStartup - timeScaleIndependend) * speed;
+            t = (Time.realtimeSinceStartup - startingTime) * speed;
             yield return null;
         }
         // The loop's last step runs with t below 1, so the exact target alpha is set here.
