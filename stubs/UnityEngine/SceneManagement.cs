@@ -34,8 +34,9 @@ namespace UnityEngine.SceneManagement
 
         internal static void Loaded(int buildIndex, LoadSceneMode mode)
         {
-            if (mode == LoadSceneMode.Single) activeScene = new Scene { buildIndex = buildIndex };
-            if (sceneLoaded != null) sceneLoaded(new Scene { buildIndex = buildIndex }, mode);
+            Scene scene = new Scene { buildIndex = buildIndex };
+            if (mode == LoadSceneMode.Single) activeScene = scene;
+            if (sceneLoaded != null) sceneLoaded(scene, mode);
         }
 
         internal static void Reset() { sceneLoaded = null; activeScene = new Scene(); }
